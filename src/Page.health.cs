@@ -70,10 +70,10 @@ namespace ws.velbeto.com
 
                         var client = new ElasticClient(settings);
 
-                        var resHealth = client.ClusterHealth();
+                        var resHealth = client.Cluster.Health();
 
                         // Only a red cluster fails the check; yellow counts as healthy.
-                        if (resHealth.Status.ToLower() == "red")
+                        if (resHealth.Status.ToString().ToLower() == "red")
                         {
                             log.Error("ElasticSearch cluster state red!");
                             Response.Write("0:false:ElasticSearch Service cluster state red");
