@@ -6,6 +6,7 @@ using System.IO;
 using System.Web.Routing;
 using System.Text;
 using System.Linq;         
+using System.Collections.Generic;
 using ioClasses;
 using log4net;
 
@@ -98,6 +99,25 @@ namespace ws.velbeto.com
 			}
         }
 
+        protected void Application_Start(Object sender, EventArgs e)
+        {
+            log4net.Config.XmlConfigurator.Configure();
+            // The statistics log lies beside the log4net file appender's file
+            log4net.Appender.FileAppender fileAppender = LogManager.GetRepository().GetAppenders()
+                .OfType<log4net.Appender.FileAppender>().FirstOrDefault();
+            if (fileAppender != null)
+            {
+                statLogPath = Path.GetDirectoryName(fileAppender.File);
+                statLogFileName = Path.GetFileName(fileAppender.File);
+            }
+            RegisterRoutes(RouteTable.Routes);
+
+            StaticWebClient.UserName = Properties.Settings.Default.ProviderUser;
+            StaticWebClient.Password = Properties.Settings.Default.ProviderPw;
+            StaticWebClient.InitServicePoint(new List<string>() {
+                Properties.Settings.Default.DefaultProviderUrl.Replace("{la}", Properties.Settings.Default.DefaultLargeAccount) });
+        }
+
         private void RegisterRoutes(RouteCollection routes) {
             log.Debug("Install routing");
 
@@ -126,11 +146,11 @@ namespace ws.velbeto.com
 
             routes.MapPageRoute("help",
                 "help",
-                "~/Pages/help.aspx");
+                "~/pages/help.aspx");
 
             routes.MapPageRoute("logfiles",
                 "log",
-                "~/Pages/readlog.aspx");
+                "~/pages/readlog.aspx");
 					
             routes.MapPageRoute("healthRoute",
                 "health",
