@@ -17,6 +17,30 @@ namespace ws.velbeto.com
         {
         }
 
+        protected void Page_Load(object sender, EventArgs e)
+        {
+            if (isDebug)
+            {
+                Global.GetUserIP();
+            }
+            try
+            {
+                // the statistics log as Global.logStat writes it; its last 100 lines
+                string logfile = Global.statLogPath + "\\STA_" + Global.statLogFileName;
+                string lines = ReadEndTokens(logfile, 101, Encoding.UTF8, "\n");
+                Response.StatusCode = 200;
+                Response.ContentType = "text/plain";
+                Response.Write(lines);
+            }
+            catch (Exception exp)
+            {
+                log.Error("Reading statistics log failed: " + exp.Message);
+                Response.StatusCode = 500;
+                Response.Write("ERROR: no statistics log");
+            }
+            Response.Flush();
+        }
+
         public static string ReadEndTokens(string path, long numberOfTokens, Encoding encoding, string tokenSeparator) {
 
             int sizeOfChar = encoding.GetByteCount("\n");
