@@ -66,7 +66,7 @@ namespace ws.velbeto.com
                         // from settings.
                         var node = new Uri("http://localhost:9200");
 
-                        var settings = new ConnectionSettings(node);
+                        var settings = new ConnectionSettings(node).ThrowExceptions();
 
                         var client = new ElasticClient(settings);
 
