@@ -172,7 +172,8 @@ namespace ws.velbeto.com
                 }
                 else log.Info("Email dns check not activated!");
 
-                // send out to all recs
+                // send out to all recs; the answer is the first failure, or "mail sent" once all went out
+                bool allSent = true;
                 foreach (string s in mailTargets)
                 {
 
@@ -182,6 +183,9 @@ namespace ws.velbeto.com
                         Global.logStat("S2M", shortFrom, s, 0, "mail not sent");
 
                         log.Debug("res  : " + mailResponse.ToString());
+                        log.Error("Send mail function: Error: " + mailResponse);
+                        if (!allSent) continue;
+                        allSent = false;
                         Response.StatusCode = 400; // bad request
                         Response.TrySkipIisCustomErrors = true;
                         // SMTP enhanced status 5.7.x is reported as relay denied (code 20); any
@@ -194,33 +198,34 @@ namespace ws.velbeto.com
                         {
                             Response.Write(jsonHandler.createSubmitErrorMessage(100, "unavailable", mailResponse));
                         }
-                        log.Error("Send mail function: Error: " + mailResponse);
                     }
                     else
                     {
                         Global.logStat("S2M", shortFrom, s, 1, "mail sent ok");
 
                         log.Debug("res  : " + mailResponse.ToString());
-
-                        // ok !!!
-                        Response.StatusCode = 200; // all fine
-                        Response.Write(jsonHandler.createOkMessage("mail sent"));
                         log.Info("Send mail function: Successful sent to: " + s);
                     }
+                }
+                if (allSent)
+                {
+                    // ok !!!
+                    Response.StatusCode = 200; // all fine
+                    Response.Write(jsonHandler.createOkMessage("mail sent"));
                 }
                 Response.Flush();
             }
             catch (Exception ex)
             {
                 // Stops IIS from replacing this error body with its own custom error page; the
-                // status code stays at the 500 set above.
+                // status code is set back to 500, as checkBasicAuth has set 200.
+                Response.StatusCode = 500;
                 Response.TrySkipIisCustomErrors = true;
                 log.Error("Parsing exception", ex);
                 Response.Write(jsonHandler.createErrorMessage("Parsing exception: " + ex.Message));
-                Response.Write("Parsing exception");
 
                 Response.Flush();
-                // Set after Flush, so the JSON and text already flushed remain sent and only later
+                // Set after Flush, so the JSON already flushed remains sent and only later
                 // output is suppressed.
                 Response.SuppressContent = true;
                 return;

@@ -89,7 +89,6 @@ namespace ws.velbeto.com
             } catch (Exception exp) {
                 log.Error("Parsing exception", exp);
                 Response.Write(jsonHandler.createErrorMessage("Parsing exception: " + exp.Message));
-                Response.Write("Parsing exception");
                 Response.Flush();
                 Response.SuppressContent = true;
             }

@@ -161,7 +161,7 @@ namespace wsProviderProxy.Tests
                 + to[0] + "\",\"" + to[1] + "\"],\"subject\":\"\",\"message\":\"Grüezi\",\"timestamp\":\"2026-12-14T10:00:00\"}");
 
             Assert.Equal(HttpStatusCode.OK, res.StatusCode);
-            Assert.Contains("\"statusMessage\":\"mail sent\"", AppFixture.Text(res));
+            Assert.Equal("mail sent", (string)JObject.Parse(AppFixture.Text(res))["statusMessage"]);
             string[] mails = Directory.GetFiles(Path.Combine(app.RunDir, "mail", "new")).Select(File.ReadAllText).Where(m => m.Contains(id)).ToArray();
             Assert.Equal(2, mails.Length);
             foreach (string address in to)
@@ -185,6 +185,18 @@ namespace wsProviderProxy.Tests
                 + "\"to\":\"x@nowhere.invalid\",\"subject\":\"s\",\"message\":\"m\",\"timestamp\":\"2026-12-14T10:00:00\"}");
             Assert.Equal(HttpStatusCode.BadRequest, domain.StatusCode);
             Assert.Contains("\"errorCode\":10", AppFixture.Text(domain));
+
+            // a failed first address is answered, though the later one is sent
+            string later = "later-" + NewId() + "@localhost";
+            HttpResponseMessage failed = app.Send(HttpMethod.Post, Provider + "/deliver", "{\"shortId\":\"12345\",\"from\":\"41791234567\","
+                + "\"to\":[\"@localhost\",\"" + later + "\"],\"subject\":\"s\",\"message\":\"m\",\"timestamp\":\"2026-12-14T10:00:00\"}");
+            Assert.Equal(HttpStatusCode.BadRequest, failed.StatusCode);
+            Assert.Equal(100, (int)JObject.Parse(AppFixture.Text(failed))["errorCode"]);
+            Assert.Contains(Directory.GetFiles(Path.Combine(app.RunDir, "mail", "new")), f => File.ReadAllText(f).Contains(later));
+
+            HttpResponseMessage noSubject = app.Send(HttpMethod.Post, Provider + "/deliver", "{\"shortId\":\"12345\",\"from\":\"41791234567\","
+                + "\"to\":\"x@localhost\",\"message\":\"m\",\"timestamp\":\"2026-12-14T10:00:00\"}");
+            Assert.Equal(HttpStatusCode.InternalServerError, noSubject.StatusCode);
         }
     }
 }
