@@ -138,7 +138,12 @@ namespace ws.velbeto.com {
             try {
                 // user is coalesced because WrGetClient reads user.Length. A null password is fine
                 // because string.Format renders it empty.
-                using (HttpWebResponse tR = (HttpWebResponse)WrGetClient(url, user ?? "", password).GetResponse()) {
+                HttpWebRequest tWr = WrGetClient(url, user ?? "", password);
+                // No request could be built (WrGetClient has logged why)
+                if (tWr == null) {
+                    return false;
+                }
+                using (HttpWebResponse tR = (HttpWebResponse)tWr.GetResponse()) {
                     using (StreamReader tSr = new StreamReader(tR.GetResponseStream())) {
                         content = tSr.ReadToEnd();
                     }
@@ -193,6 +198,10 @@ namespace ws.velbeto.com {
             content = "";
             try {
                 HttpWebRequest tWr = WrGetClient(url, user ?? "", password);
+                // No request could be built (WrGetClient has logged why)
+                if (tWr == null) {
+                    return false;
+                }
                 tWr.Method = "POST";
                 // ContentLength must be the UTF-8 byte count, not the character count: "ä" is 1
                 // char but 2 bytes.

@@ -47,10 +47,11 @@ namespace ws.velbeto.com
             byte[] buffer = encoding.GetBytes(tokenSeparator);
 
 
-            using (FileStream fs = new FileStream(path, FileMode.Open))
+            // read only, beside a writer that holds the file open
+            using (FileStream fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 Int64 tokenCount = 0;
-                Int64 endPosition = fs.Length / sizeOfChar;
+                Int64 endPosition = fs.Length;
 
                 for (Int64 position = sizeOfChar; position < endPosition; position += sizeOfChar)
                 {

@@ -7,7 +7,9 @@ using Xunit;
 
 namespace wsProviderProxy.Tests
 {
-    /// <summary>The platform encodings of WsTools and the log page's tail reader.</summary>
+    /// <summary>
+    /// The platform encodings of WsTools, the log page's tail reader and StaticWebClient's failures.
+    /// </summary>
     public class WsToolsTests
     {
         [Fact]
@@ -52,11 +54,25 @@ namespace wsProviderProxy.Tests
                 File.WriteAllText(file, string.Concat(Enumerable.Range(1, 150).Select(i => "line" + i + "\n")));
                 string tail = readlog.ReadEndTokens(file, 101, Encoding.UTF8, "\n");
                 Assert.Equal(string.Concat(Enumerable.Range(51, 100).Select(i => "line" + i + "\n")), tail);
+
+                // while the statistics log is open for appending, as Global.logStat holds it
+                using (StreamWriter writer = File.AppendText(file))
+                {
+                    Assert.Equal(tail, readlog.ReadEndTokens(file, 101, Encoding.UTF8, "\n"));
+                }
             }
             finally
             {
                 File.Delete(file);
             }
+        }
+
+        [Fact]
+        public void StaticWebClient_MalformedUrl_ReturnsFalse()
+        {
+            string statusCode, content;
+            Assert.False(StaticWebClient.wrGetJsonString("no url", out statusCode, out content));
+            Assert.False(StaticWebClient.wrPostJsonString("no url", "{}", out statusCode, out content));
         }
     }
 }
