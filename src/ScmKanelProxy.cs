@@ -5,6 +5,7 @@ using System.Web.UI;
 using System.IO;
 using System.Web;
 using System.Diagnostics;
+using System.Globalization;
 using System.Net.Http;
 using log4net;
 using Newtonsoft.Json;
@@ -162,9 +163,9 @@ namespace ws.velbeto.com
                     foreach (string item in Properties.Settings.Default.PoolNodeRouting)
                     {
                         log.Debug("item: " + item);
-                        // Matching is by substring and the first hit wins, so the order of
-                        // PoolNodeRouting entries decides overlaps.
-                        if (item.Contains(poolMsisdnKey))
+                        // Field 0 before ';' is the pool number, matched whole and without
+                        // plus or 00.
+                        if (WsTools.getValidMsisdnNoPlus(item.Split(';')[0]) == poolMsisdnKey)
                         {
                             // Field 1 after ';' is the host:port target. A malformed entry throws,
                             // gets logged below, and the default target is kept.
@@ -223,9 +224,8 @@ namespace ws.velbeto.com
                 callURL = callURL + "&targetAddress=" + WsTools.UrlEncode(from);
                 callURL = callURL + "&msgId=" + WsTools.UrlEncode(transactionId);
                 callURL = callURL + "&shortId=" + WsTools.UrlEncode(shortId);
-                // DateTime.ToString uses the current culture, so the received value varies with
-                // host settings.
-                callURL = callURL + "&received=" + WsTools.UrlEncode(receivedDateTimeTai.ToString());
+                // The invariant culture keeps the received value the same on every host.
+                callURL = callURL + "&received=" + WsTools.UrlEncode(receivedDateTimeTai.ToString(CultureInfo.InvariantCulture));
                 //
                 if(message.Length < 25) {
                     // OK for GET requests, short code url requests

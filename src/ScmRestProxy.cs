@@ -5,6 +5,7 @@ using System.Web.UI;
 using System.IO;
 using System.Web;
 using System.Diagnostics;
+using System.Globalization;
 using System.Net.Http;
 using log4net;
 using Newtonsoft.Json;
@@ -162,12 +163,12 @@ namespace ws.velbeto.com
                 {
                     log.Debug("Check inbound routing for pool: " + poolMsisdnKey);
                     // Each PoolNodeRouting entry is split on ';' and field 1 is taken as
-                    // host:port. The first entry that contains the key as a substring wins, so a
-                    // short key can match a longer number in an earlier entry.
+                    // host:port. The first entry whose field 0, without plus or 00, is the key
+                    // wins.
                     foreach (string item in Properties.Settings.Default.PoolNodeRouting)
                     {
                         log.Debug("item: " + item);
-                        if (item.Contains(poolMsisdnKey))
+                        if (WsTools.getValidMsisdnNoPlus(item.Split(';')[0]) == poolMsisdnKey)
                         {
                             // An entry without a ';' throws IndexOutOfRange. The catch below logs
                             // it, and the default UmgApiHostPort (or any value already assigned)
@@ -228,9 +229,8 @@ namespace ws.velbeto.com
                 callURL = callURL + "&targetAddress=" + WsTools.UrlEncode(from);
                 callURL = callURL + "&msgId=" + WsTools.UrlEncode(transactionId);
                 callURL = callURL + "&shortId=" + WsTools.UrlEncode(shortId);
-                // The timestamp is formatted with the server's current culture, so its text form
-                // depends on the host settings.
-                callURL = callURL + "&received=" + WsTools.UrlEncode(receivedDateTimeTai.ToString());
+                // The invariant culture keeps the received value the same on every host.
+                callURL = callURL + "&received=" + WsTools.UrlEncode(receivedDateTimeTai.ToString(CultureInfo.InvariantCulture));
                 //
                 if (message.Length < 25)
                 {
