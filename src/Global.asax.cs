@@ -21,6 +21,7 @@ namespace ws.velbeto.com
 		
         public static string statLogPath = "";
         public static string statLogFileName = "";
+        private static readonly object statLogLock = new object();
 
         public static bool checkBasicAuth(string authUser, string authPw)
         {
@@ -81,14 +82,17 @@ namespace ws.velbeto.com
                 entry = entry + msgFrom + ";";
                 entry = entry + msgTo + ";";
                 entry += WsTools.UnicodeMaskBody(logtext);
-				if (!File.Exists(logfile)) {
-					using (StreamWriter sw = File.CreateText(logfile)) {
-						sw.WriteLine(entry);
+				// one writer at a time: a second open would fail with a sharing violation
+				lock (statLogLock) {
+					if (!File.Exists(logfile)) {
+						using (StreamWriter sw = File.CreateText(logfile)) {
+							sw.WriteLine(entry);
+						}
 					}
-				}
-				else {
-					using (StreamWriter sw = File.AppendText(logfile)) {
-						sw.WriteLine(entry);
+					else {
+						using (StreamWriter sw = File.AppendText(logfile)) {
+							sw.WriteLine(entry);
+						}
 					}
 				}
 				return true;

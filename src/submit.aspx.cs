@@ -123,7 +123,8 @@ namespace ws.velbeto.com
                         log.Debug("Option set validmin: " + vmi);
                         //ValidTimeZ. Generic constant for Validity time for message in minutes (From submit time, 
                         //integer 5-4000)" 
-                        Int32.TryParse(vmi, out validMin);
+                        // a value that is not a number keeps the default
+                        if (!Int32.TryParse(vmi, out validMin)) validMin = (int)ws.velbeto.com.Properties.Settings.Default.DefaultValidMin;
                     }
                     if (!string.IsNullOrEmpty(dlr))
                     {
@@ -135,7 +136,7 @@ namespace ws.velbeto.com
                         //Val ::= '0' | '1' | '2' | '3' | '4' | '5' | '6' | '7' | '16' | '17' | '18' | '19' | '20' | 
                         //'21' | '22' | '23'
 
-                        Int32.TryParse(dlr, out dlvr);
+                        if (!Int32.TryParse(dlr, out dlvr)) dlvr = (int)ws.velbeto.com.Properties.Settings.Default.DefaultDlr;
                     }
                     if ((dlvr > 0) & (dlvr < 8)) {
                         dlvr = dlvr + 16;
@@ -149,7 +150,7 @@ namespace ws.velbeto.com
                     }
                     //spmsgs
                     if (!String.IsNullOrEmpty(spm)) {
-                        Int32.TryParse(spm, out maxSMS);
+                        if (!Int32.TryParse(spm, out maxSMS)) maxSMS = (int)ws.velbeto.com.Properties.Settings.Default.DefaultMaxSplitSms;
                     }
                 } catch (Exception exp) {
                     log.Error("Exception: Conversation by Option", exp);
