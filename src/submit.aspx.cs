@@ -124,7 +124,7 @@ namespace ws.velbeto.com
                         //ValidTimeZ. Generic constant for Validity time for message in minutes (From submit time, 
                         //integer 5-4000)" 
                         // a value that is not a number keeps the default
-                        if (!Int32.TryParse(vmi, out validMin)) validMin = (int)ws.velbeto.com.Properties.Settings.Default.DefaultValidMin;
+                        validMin = Int32.TryParse(vmi, out int vmiValue) ? vmiValue : validMin;
                     }
                     if (!string.IsNullOrEmpty(dlr))
                     {
@@ -136,7 +136,7 @@ namespace ws.velbeto.com
                         //Val ::= '0' | '1' | '2' | '3' | '4' | '5' | '6' | '7' | '16' | '17' | '18' | '19' | '20' | 
                         //'21' | '22' | '23'
 
-                        if (!Int32.TryParse(dlr, out dlvr)) dlvr = (int)ws.velbeto.com.Properties.Settings.Default.DefaultDlr;
+                        dlvr = Int32.TryParse(dlr, out int dlrValue) ? dlrValue : dlvr;
                     }
                     if ((dlvr > 0) & (dlvr < 8)) {
                         dlvr = dlvr + 16;
@@ -150,7 +150,7 @@ namespace ws.velbeto.com
                     }
                     //spmsgs
                     if (!String.IsNullOrEmpty(spm)) {
-                        if (!Int32.TryParse(spm, out maxSMS)) maxSMS = (int)ws.velbeto.com.Properties.Settings.Default.DefaultMaxSplitSms;
+                        maxSMS = Int32.TryParse(spm, out int spmValue) ? spmValue : maxSMS;
                     }
                 } catch (Exception exp) {
                     log.Error("Exception: Conversation by Option", exp);
