@@ -42,7 +42,7 @@ namespace ws.velbeto.com
                     return false;
                 }
 
-                String authHeader = HttpContext.Current.Request.Headers["Authorization"].ToString();
+                String authHeader = HttpContext.Current.Request.Headers["Authorization"];
                 log.Debug("checkBasicAuth: Authorization header received");
 
                 if (authHeader.Length > 0)
@@ -171,7 +171,7 @@ namespace ws.velbeto.com
                 string ipList = HttpContext.Current.Request.ServerVariables["HTTP_X_FORWARDED_FOR"];
                 if (!String.IsNullOrEmpty(ipList))
                 {
-                    log.Debug("Function: GetUserIP: Get HTTP_X_FORWARDED_FOR: " + ipList.ToString());
+                    log.Debug("Function: GetUserIP: Get HTTP_X_FORWARDED_FOR: " + ipList);
                     return ipList.Split(',')[0];
                 }
                 string s = HttpContext.Current.Request.ServerVariables["REMOTE_ADDR"];
@@ -186,7 +186,7 @@ namespace ws.velbeto.com
 		protected void Session_Start(Object sender, EventArgs e)
 		{
             try {
-                    string s = GetUserIP();
+                GetUserIP();
             } catch (Exception exp) {
                 log.Error("Session_Start: Exception: " + exp.Message);
             }

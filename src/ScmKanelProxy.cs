@@ -188,7 +188,7 @@ namespace ws.velbeto.com
                 // Get fully URL encoded restore on UMG Platform GW decode, UTF8 support]
                 userMessage =
                     new StreamReader(HttpContext.Current.Request.InputStream, reqEnc).ReadToEnd();
-                log.Debug("Request from SMSC path   : " + Page.Request.RawUrl.ToString());
+                log.Debug("Request from SMSC path   : " + Page.Request.RawUrl);
                 log.Debug("Request from SMSC content: " + userMessage);
                 // An empty body returns 400 before any JSON parsing.
                 if (userMessage.Length == 0)
@@ -209,7 +209,7 @@ namespace ws.velbeto.com
                 // Decode JSON Format to UMG API Format
                 // Assign EAN + MSISDNs 
                 //
-                dynamic RequestJson = JsonConvert.DeserializeObject(userMessage.ToString());
+                dynamic RequestJson = JsonConvert.DeserializeObject(userMessage);
                 // A missing message or an unconvertible timestamp throws, and the outer catch
                 // turns it into 500.
                 string message = RequestJson.message;

@@ -194,7 +194,7 @@ namespace ws.velbeto.com
                     new StreamReader(HttpContext.Current.Request.InputStream, reqEnc).ReadToEnd();
                 // The body is read before the length check and logged in full at debug level,
                 // message text included.
-                log.Debug("Request from SMSC path   : " + Page.Request.RawUrl.ToString());
+                log.Debug("Request from SMSC path   : " + Page.Request.RawUrl);
                 log.Debug("Request from SMSC content: " + userMessage);
                 if (userMessage.Length == 0)
                 {
@@ -215,7 +215,7 @@ namespace ws.velbeto.com
                 // Decode JSON Format to UMG API Format
                 // Assign EAN + MSISDNs 
                 //
-                dynamic RequestJson = JsonConvert.DeserializeObject(userMessage.ToString());
+                dynamic RequestJson = JsonConvert.DeserializeObject(userMessage);
                 // The body must be a JSON object with message and timestamp. A missing message
                 // gives null, and message.Length then throws and returns 500. A timestamp that
                 // cannot convert to DateTime also throws.

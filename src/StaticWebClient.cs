@@ -164,7 +164,7 @@ namespace ws.velbeto.com {
                         using(StreamReader tSr = new StreamReader(tR.GetResponseStream())) {
                             content = tSr.ReadToEnd();
                             log.Error(string.Format("WebException Content : {0}", content));
-                            statusCode = ((HttpWebResponse)ex.Response).StatusCode.ToString();
+                            statusCode = tR.StatusCode.ToString();
                         }
                     }
                 } else {
@@ -230,7 +230,7 @@ namespace ws.velbeto.com {
                         using (StreamReader tSr = new StreamReader(tR.GetResponseStream())) {
                             content = tSr.ReadToEnd();
                             log.Error(string.Format("WebException Content : {0}", content));
-                            statusCode = ((HttpWebResponse)ex.Response).StatusCode.ToString();
+                            statusCode = tR.StatusCode.ToString();
                         }
                     }
                 } else {
@@ -281,7 +281,7 @@ namespace ws.velbeto.com {
                 }
                 _singletonClient = new HttpClient(httpClientHandler);
 
-                _singletonClient.Timeout = TimeSpan.FromMilliseconds((double)timeout);
+                _singletonClient.Timeout = TimeSpan.FromMilliseconds(timeout);
                 // Add headers
                 _singletonClient.DefaultRequestHeaders.Add("Connection", "Keep-Alive");
                 _singletonClient.DefaultRequestHeaders.Add("Keep-Alive", "timeout=" + timeout.ToString());

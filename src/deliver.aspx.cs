@@ -47,7 +47,7 @@ namespace ws.velbeto.com
             log.Debug("Request ContentEncoding: " + cEncoding.EncodingName);
 
             log.Debug("Received deliver message; parse path variables");
-            log.Debug("Request URL  : " + Request.RawUrl.ToString());
+            log.Debug("Request URL  : " + Request.RawUrl);
 
             string res = "";
             string state = "";

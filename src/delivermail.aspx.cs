@@ -41,10 +41,8 @@ namespace ws.velbeto.com
             if (string.IsNullOrEmpty(HttpContext.Current.Request.Headers["Content-Type"]))
                 log.Debug("Request Content-Type: EMPTY"); else log.Debug("Request Content-Type: " + HttpContext.Current.Request.Headers["Content-Type"]);
 
-            Encoding reqEncoding;
-
             // default
-            reqEncoding = Encoding.Default;
+            Encoding reqEncoding = Encoding.Default;
 
             // overwrite request encoding setting if available
             if (HttpContext.Current.Request.ContentEncoding != null)
@@ -54,7 +52,7 @@ namespace ws.velbeto.com
 
             log.Debug("Request ContentEncoding: " + reqEncoding.EncodingName);
             log.Debug("Received deliver mail message");
-            log.Debug("Request URL  : " + Request.RawUrl.ToString()); // not: Request.Url.ToString()
+            log.Debug("Request URL  : " + Request.RawUrl); // not: Request.Url.ToString()
 
             // more url parameter than controller name?
             if (this.Page.RouteData.Values.Count > 0)
@@ -66,11 +64,9 @@ namespace ws.velbeto.com
 
             try
             {
-                string jsonReq = "";
                 // Reads with the request's declared encoding, falling back to Encoding.Default
                 // when none is set.
-                var steam = new System.IO.StreamReader(HttpContext.Current.Request.InputStream, reqEncoding);
-                jsonReq = steam.ReadToEnd();
+                string jsonReq = new System.IO.StreamReader(HttpContext.Current.Request.InputStream, reqEncoding).ReadToEnd();
 
 
                 log.Debug("Request content: " + jsonReq);
@@ -151,8 +147,6 @@ namespace ws.velbeto.com
                 log.Debug("subject: " + subject);
 
 
-                String emailBoby = message;
-
                 // dns check
                 if (Properties.Settings.Default.MailDnsCheck)
                 {
@@ -178,11 +172,11 @@ namespace ws.velbeto.com
                 {
 
                     // send out
-                    if (!ioClasses.WsTools.SendMailEx(Properties.Settings.Default.SmtpServer, Properties.Settings.Default.SmtpPort, fromAddr, fromDisplay, false, s, "", subject, emailBoby, ref mailResponse, false, replyTo))
+                    if (!ioClasses.WsTools.SendMailEx(Properties.Settings.Default.SmtpServer, Properties.Settings.Default.SmtpPort, fromAddr, fromDisplay, false, s, "", subject, message, ref mailResponse, false, replyTo))
                     {
                         Global.logStat("S2M", shortFrom, s, 0, "mail not sent");
 
-                        log.Debug("res  : " + mailResponse.ToString());
+                        log.Debug("res  : " + mailResponse);
                         log.Error("Send mail function: Error: " + mailResponse);
                         if (!allSent) continue;
                         allSent = false;
@@ -203,7 +197,7 @@ namespace ws.velbeto.com
                     {
                         Global.logStat("S2M", shortFrom, s, 1, "mail sent ok");
 
-                        log.Debug("res  : " + mailResponse.ToString());
+                        log.Debug("res  : " + mailResponse);
                         log.Info("Send mail function: Successful sent to: " + s);
                     }
                 }

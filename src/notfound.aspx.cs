@@ -28,7 +28,7 @@ namespace ws.velbeto.com
             {
                 Global.GetUserIP();
 
-                string url = Request.RawUrl.ToString(); // not: Request.Url.ToString()
+                string url = Request.RawUrl; // not: Request.Url.ToString()
 
                 log.Debug("Request URL  : " + url);
 

@@ -60,9 +60,7 @@ namespace ws.velbeto.com
 
             try
             {
-                string strJSONContent = "";
-                StreamReader sr = new System.IO.StreamReader(HttpContext.Current.Request.InputStream);
-                strJSONContent = sr.ReadToEnd();
+                string strJSONContent = new StreamReader(HttpContext.Current.Request.InputStream).ReadToEnd();
                 
                 log.Debug("Request from SMSC content: " + strJSONContent);
                 if ((strJSONContent.Trim() == "") || (strJSONContent.Contains("EXCEPTION"))) {
@@ -95,7 +93,7 @@ namespace ws.velbeto.com
                     if (dlrStatus.ToLower() == "expired")   { dlr = "2"; }
                     if (dlrStatus.ToLower() == "rejected")  { dlr = "2"; }
 
-                    log.Info("Delivery dlr code: " + dlr.ToString());
+                    log.Info("Delivery dlr code: " + dlr);
                 }
                 catch (Exception ex)
                 {

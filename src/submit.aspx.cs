@@ -29,8 +29,8 @@ namespace ws.velbeto.com
             {
                 Response.StatusCode = 500; //default
 
-                log.Debug("Request URL  : " + Request.RawUrl.ToString());
-                log.Debug("Request Methode : " + Request.HttpMethod.ToString());
+                log.Debug("Request URL  : " + Request.RawUrl);
+                log.Debug("Request Methode : " + Request.HttpMethod);
                 log.Debug("Received submit message");
 
                 log.Debug("Parsing QUERY STRING: " + Request.QueryString.ToString());
@@ -88,10 +88,10 @@ namespace ws.velbeto.com
                 //options
                 string protocol = "sms"; //default            
                 int ReplaceId = -1;
-                int validMin = (int)ws.velbeto.com.Properties.Settings.Default.DefaultValidMin;
-                int dlvr = (int)ws.velbeto.com.Properties.Settings.Default.DefaultDlr;
-                bool forceUtf8 = (bool)ws.velbeto.com.Properties.Settings.Default.DefaultForceUtf8;
-                int maxSMS = (int)ws.velbeto.com.Properties.Settings.Default.DefaultMaxSplitSms;
+                int validMin = Properties.Settings.Default.DefaultValidMin;
+                int dlvr = Properties.Settings.Default.DefaultDlr;
+                bool forceUtf8 = Properties.Settings.Default.DefaultForceUtf8;
+                int maxSMS = Properties.Settings.Default.DefaultMaxSplitSms;
 
                 try {
                     if (!String.IsNullOrEmpty(mty)) {
