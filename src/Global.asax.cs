@@ -132,7 +132,7 @@ namespace ws.velbeto.com
                 providerApiPath = "";
             }
 
-            routes.MapPageRoute("reportRourte", 
+            routes.MapPageRoute("reportRoute", 
                 providerApiPath + "report/{shortId}/{to}/{orig}/{actor}/{transaction}", 
                 "~/pages/report.aspx");
 

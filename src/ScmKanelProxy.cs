@@ -28,11 +28,11 @@ namespace ws.velbeto.com
         /// JSON.
         /// </summary>
         public static int submitFunction(string recipient, string shortid, string from, string trid, string msg, 
-            string optMsgType, int optReplaceId, int optValidMin, int optDlrMask, bool optForceUtf8, int optMaxSplitSms, out string transationRes, 
+            string optMsgType, int optReplaceId, int optValidMin, int optDlrMask, bool optForceUtf8, int optMaxSplitSms, out string transactionRes, 
             out string res)
         {
             int ret = 500;
-            transationRes = "";
+            transactionRes = "";
             res = "";
             //
             // Remove surrounding spaces
@@ -65,7 +65,7 @@ namespace ws.velbeto.com
                 log.Debug("Request to SMSC content: " + content);
 
             string statusDescription = "";
-            // A false result returns 401 straight away, and transationRes stays empty.
+            // A false result returns 401 straight away, and transactionRes stays empty.
             bool result = StaticWebClient.wrPostJsonString(url, content, out statusDescription, out res, "", "");
             log.Debug("Response from SMSC: result: " + result.ToString() 
                 + " code: " + statusDescription + " content: " + res);
@@ -82,14 +82,14 @@ namespace ws.velbeto.com
                 if(res.Contains("statusCode"))
                 {
                     ret = oRes.properties.First().statusCode;
-                    transationRes = oRes.properties.First().recipientTrId;
-                    log.Info("Transaction ID from SMSC for UMG reporting: " + transationRes);
+                    transactionRes = oRes.properties.First().recipientTrId;
+                    log.Info("Transaction ID from SMSC for UMG reporting: " + transactionRes);
                 }
                 else
                 {
                     log.Error("ERROR 401: Response JSON: No Transaction ID from SMSC");
                     ret = 401;
-                    transationRes = "";
+                    transactionRes = "";
                 }
      
             }

@@ -27,10 +27,10 @@ namespace ws.velbeto.com
         /// the post fails or the reply has no statusCode, and stays 500 when the reply cannot be
         /// parsed as JSON.
         /// </summary>
-        public static int submitFunction(string recipient, string shortid, string from, string trid, string msg, string optMsgType, int optReplaceId, int optValidMin, int optDlrMask, bool optForceUtf8, int optMaxSplitSms, out string transationRes, out string res)
+        public static int submitFunction(string recipient, string shortid, string from, string trid, string msg, string optMsgType, int optReplaceId, int optValidMin, int optDlrMask, bool optForceUtf8, int optMaxSplitSms, out string transactionRes, out string res)
         {
             int ret = 500;
-            transationRes = "";
+            transactionRes = "";
             res = "";
             //
             // Remove surrounding spaces
@@ -59,7 +59,7 @@ namespace ws.velbeto.com
 
             string statusDescription = "";
             // A false result returns 401 at once, with res holding whatever body the call produced
-            // and transationRes left empty.
+            // and transactionRes left empty.
             bool result = StaticWebClient.wrPostJsonString(url, content, out statusDescription, out res, "", "");
             log.Debug("Response from SMSC: result: " + result.ToString()
                 + " code: " + statusDescription + " content: " + res);
@@ -80,14 +80,14 @@ namespace ws.velbeto.com
                     // recipients is dropped. The provider's own status code becomes the return
                     // value.
                     ret = oRes.properties.First().statusCode;
-                    transationRes = oRes.properties.First().recipientTrId;
-                    log.Info("Transaction ID from SMSC for UMG reporting: " + transationRes);
+                    transactionRes = oRes.properties.First().recipientTrId;
+                    log.Info("Transaction ID from SMSC for UMG reporting: " + transactionRes);
                 }
                 else
                 {
                     log.Error("ERROR 401: Response JSON: No Transaction ID from SMSC");
                     ret = 401;
-                    transationRes = "";
+                    transactionRes = "";
                 }
      
             }
